@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Abt.Controls.SciChart.Model.DataSeries;
 using Abt.Controls.SciChart.Visuals;
 using System.Windows.Threading;
-using Abt.Controls.SciChart.Visuals.PointMarkers;
 
 namespace Servo.WPF
 {

@@ -7,12 +7,9 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using Abt.Controls.SciChart.Visuals.PointMarkers;
 using Abt.Controls.SciChart;
 using Abt.Controls.SciChart.Visuals.RenderableSeries;
 using Abt.Controls.SciChart.Model.DataSeries;
-using Abt.Controls.SciChart.Numerics.CoordinateCalculators;
-using RiToolBox;
 
 namespace Servo.WPF
 {
