@@ -5,7 +5,7 @@ using Abt.Controls.SciChart.Visuals;
 using Abt.Controls.SciChart.Visuals.Annotations;
 using Abt.Controls.SciChart.Visuals.Axes;
 using Abt.Controls.SciChart.Visuals.RenderableSeries;
-using Servo.WPF.Communication;
+using Servo.WPF.Comnunication;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -1646,6 +1646,10 @@ namespace Servo.WPF
                     {
                         short.TryParse(Ini.Read(className + "." + cmbPara4.Name), out index4);
                     }
+                    cmbPara1.SelectedIndex = index1;
+                    cmbPara2.SelectedIndex = index2;
+                    cmbPara3.SelectedIndex = index3;
+                    cmbPara4.SelectedIndex = index4;
                     // The chosen file becomes the default for OnSetLanguage next time.
                     Ini.Write(className + ".cmbPara", filePath);
                     axisY1.AxisTitle = cmbPara1.Text;
@@ -2563,7 +2567,7 @@ namespace Servo.WPF
 				{
 					double cellyValue = 0;
 					string text = "";
-					text = Ini.Read(className + "." + cmbPara2.Name);
+					text = Ini.Read(className + "." + cmbCellY.Name);
 					text = (text == "" ? "10" : text);
 					if (double.TryParse(text, out cellyValue))
 					{
