@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using System.Windows.Controls;
+
+namespace Servo.WPF
+{
+    /// <summary>
+    /// One tuning parameter of the gain page and the control that shows it: a list parameter
+    /// has select set and input null, a number parameter the other way round.
+    /// </summary>
+    public class GainItem
+    {
+        /// <summary>
+        /// Set when the value is to be written with the next write pass.
+        /// </summary>
+        public bool writeFlag { get; set; }
+        public ParaTab item { get; set; }
+        public ComboBox select { get; set; }
+        public TextBox input { get; set; }
+        /// <summary>
+        /// The list entries of select, from the SELECTS table.
+        /// </summary>
+        public List<ParameterManage.selectItem> selectItem { get; set; }
+    }
+
+    /// <summary>
+    /// One sample row of the gain page's monitor grid.
+    /// </summary>
+    public class MonitorPara
+    {
+        public int ID { get; set; }
+        public long motionTimes { get; set; }
+        public long overshootPulseNo { get; set; }
+        public long torque { get; set; }
+    }
+}
