@@ -1,25 +1,16 @@
-using System.Collections.Generic;
-using System.Windows.Controls;
-
 namespace Servo.WPF
 {
     /// <summary>
-    /// One tuning parameter of the gain page and the control that shows it: a list parameter
-    /// has select set and input null, a number parameter the other way round.
+    /// One tuning parameter of the gain page and the control that shows it (a list parameter has
+    /// select set and input null, a number parameter the other way round), as funItem is for the
+    /// inertia page.
     /// </summary>
-    public class GainItem
+    public class GainItem : funItem
     {
         /// <summary>
         /// Set when the value is to be written with the next write pass.
         /// </summary>
         public bool writeFlag { get; set; }
-        public ParaTab item { get; set; }
-        public ComboBox select { get; set; }
-        public TextBox input { get; set; }
-        /// <summary>
-        /// The list entries of select, from the SELECTS table.
-        /// </summary>
-        public List<ParameterManage.selectItem> selectItem { get; set; }
     }
 
     /// <summary>
