@@ -1,4 +1,4 @@
--- Parameter database of the servo tool (source of db\IS620N.mdb): a plain invented drive, one statement a line.
+-- Parameter database of the servo tool (source of the .mdb of the same base name in db\): a plain invented drive, one statement a line.
 -- NUM is F + group + index (two digits each); the register address is group * 256 + index.
 -- Width: registers (1 or 2); RW 3 = read/write (bit 0x02), 1 = read only; Input '1' = refused while the motor runs;
 -- Effect '1' = takes effect after a restart; Min < 0 makes the value signed.
