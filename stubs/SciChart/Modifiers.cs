@@ -49,8 +49,6 @@ namespace Abt.Controls.SciChart.ChartModifiers
 
     public class SeriesInfo
     {
-        public IRenderableSeries RenderableSeries { get; set; }
-        public IComparable XValue { get; set; }
         public IComparable YValue { get; set; }
     }
 
@@ -83,7 +81,7 @@ namespace Abt.Controls.SciChart.ChartModifiers
                             if (data != null && data.Count > 0)
                             {
                                 int i = Nearest(data.XValues, x);
-                                info.Add(new SeriesInfo { RenderableSeries = series, XValue = data.XValues[i], YValue = data.YValues[i] });
+                                info.Add(new SeriesInfo { YValue = data.YValues[i] });
                             }
                         }
                     }
