@@ -52,11 +52,11 @@ INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, 
 INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0307', 'DI4 logic', 'F03', 0, 4, 0, '', 1, 3, '1', '0');
 INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0308', 'DI5 function', 'F03', 6, 7, 0, '', 1, 3, '1', '0');
 INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0309', 'DI5 logic', 'F03', 0, 4, 0, '', 1, 3, '1', '0');
-INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0320', 'DI1 filter time', 'F03', 10, 500, 0, '0.1 ms', 1, 3, '0', '0');
-INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0321', 'DI2 filter time', 'F03', 10, 500, 0, '0.1 ms', 1, 3, '0', '0');
-INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0322', 'DI3 filter time', 'F03', 10, 500, 0, '0.1 ms', 1, 3, '0', '0');
-INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0323', 'DI4 filter time', 'F03', 10, 500, 0, '0.1 ms', 1, 3, '0', '0');
-INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0324', 'DI5 filter time', 'F03', 10, 500, 0, '0.1 ms', 1, 3, '0', '0');
+INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0320', 'DI1 filter time', 'F03', 10, 500, 0, 'ms', 1, 3, '0', '0');
+INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0321', 'DI2 filter time', 'F03', 10, 500, 0, 'ms', 1, 3, '0', '0');
+INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0322', 'DI3 filter time', 'F03', 10, 500, 0, 'ms', 1, 3, '0', '0');
+INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0323', 'DI4 filter time', 'F03', 10, 500, 0, 'ms', 1, 3, '0', '0');
+INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0324', 'DI5 filter time', 'F03', 10, 500, 0, 'ms', 1, 3, '0', '0');
 INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0400', 'DO1 function', 'F04', 1, 8, 0, '', 1, 3, '1', '0');
 INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0401', 'DO1 logic', 'F04', 0, 1, 0, '', 1, 3, '1', '0');
 INSERT INTO Parameter (NUM, Name, GroupNO, DefaultValue, Max, Min, Unit, Width, RW, Input, Effect) VALUES ('F0402', 'DO2 function', 'F04', 5, 8, 0, '', 1, 3, '1', '0');
