@@ -72,7 +72,7 @@ namespace Servo.WPF
 
         private void Connect_Click(object sender, RoutedEventArgs e)
         {
-            show(new DeviceConnect());
+            new DeviceConnect() { Owner = this }.ShowDialog();
         }
 
         /// <summary>

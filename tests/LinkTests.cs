@@ -85,16 +85,17 @@ public class LinkTests
     }
 
     [Fact]
-    public void CloseDropsTheRequestInFlight()
+    public void CloseEndsTheRequestInFlightOnceWithTimeout()
     {
-        bool dropped = true;
+        var states = new List<int>();
         ModbusCommand.addr = 2;
-        Assert.Equal("", ModbusCommand.read((s, a, d) => dropped = false, 1, 1));
+        Assert.Equal("", ModbusCommand.read((s, a, d) => states.Add(s), 1, 1));
         ModbusCommand.close();
+        Assert.Equal(new[] { 256 }, states);
         ModbusCommand.addr = 1;
         Assert.Equal(0, Read(1, 1).state);
         Thread.Sleep(600);
-        Assert.True(dropped);
+        Assert.Equal(new[] { 256 }, states);
     }
 
     [Fact]

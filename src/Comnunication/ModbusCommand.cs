@@ -72,16 +72,20 @@ namespace Servo.WPF.Comnunication
         }
 
         /// <summary>
-        /// Drops the request in flight without a callback; the port stays open.
+        /// Ends the request in flight at once with TIMEOUT in its callback; the port stays open and
+        /// the next request goes out at once.
         /// </summary>
         public static void close()
         {
+            Request done;
             lock (sync)
             {
+                done = pending;
                 if (pending != null) pending.timer.Dispose();
                 pending = null;
                 rx.Clear();
             }
+            if (done != null) finish(done, TIMEOUT, null);
         }
 
         private static string send(Request req, byte[] body)

@@ -22,6 +22,7 @@ namespace Servo.WPF.ParameterManage
         private bool result = false;
         private long val = 0;
         private string msg = "";
+        private byte[] waiting = null;    // a write that found the link busy; the tick sends it again
 
         public ParameterSeting(ref ParaTab para)
         {
@@ -236,7 +237,24 @@ namespace Servo.WPF.ParameterManage
 
             // setingResult runs later with the write result; val must keep its value until then
             // because the callback stores it as currentVal.
-            ModbusCommand.write(setingResult, (ushort)optPara.addr, val_buf);
+            write(val_buf);
+        }
+
+        /// <summary>
+        /// Sends the value; while another request is in flight ("Wait") the tick tries again.
+        /// </summary>
+        private void write(byte[] val_buf)
+        {
+            string ret = ModbusCommand.write(setingResult, (ushort)optPara.addr, val_buf);
+            waiting = ret == "Wait" ? val_buf : null;
+            if (waiting != null)
+            {
+                Timer.Start();
+            }
+            else if (ret != "")
+            {
+                MessageBox.Show(ret);
+            }
         }
 
         /// <summary>
@@ -307,10 +325,14 @@ namespace Servo.WPF.ParameterManage
         /// <param name="e"></param>
         void tick(object sender, EventArgs e)
         {
-            // Stopped first so one callback gives one message; on success the window closes, on
-            // failure it stays open for another try.
+            // Stopped first so one callback gives one message; a write that waits is sent again; on
+            // success the window closes, on failure it stays open for another try.
             Timer.Stop();
-            if (this.result)
+            if (waiting != null)
+            {
+                write(waiting);
+            }
+            else if (this.result)
             {
                 windosClose();
             }
