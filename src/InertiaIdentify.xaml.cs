@@ -270,9 +270,9 @@ namespace Servo.WPF
             double value;
             if (double.TryParse(InertialValue.Content.ToString(), out value))
             {
-                // The drive stores inertia times 100, so 3.25 becomes 325; the cast truncates, and
+                // The drive stores inertia times 100, so 3.25 becomes 325, rounded to the nearest;
                 // values above 655.35 wrap around in ushort.
-                ushort writeValue = (ushort)(value * 100);//存入控制器值需要*100
+                ushort writeValue = (ushort)Math.Round(value * 100);//存入控制器值需要*100
                 // Clearing getState stops polling so the displayed value being written does not
                 // change underneath the write.
                 getState = null;

@@ -54,7 +54,9 @@ namespace Servo.WPF
             LanguageHelper.SetLanguage(this.GridPortSetting.Children, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name);
             //如果ini文件有保存串口选择，则读取ini文件数值，按原设置使用
             COM_PortCom.SelectedIndex = Common.ToInt(Ini.Read(this.className + "." + COM_PortCom.Name));
-            COM_BandrateCom.SelectedIndex = Common.ToInt(Ini.Read(this.className + "." + COM_BandrateCom.Name));
+            // The baud rate by its saved text: DeviceConnect moves the last used rate to the front.
+            int rate = bandrate.IndexOf(Common.ToInt(Ini.Read(this.className + ".COM_BandrateComText")));
+            COM_BandrateCom.SelectedIndex = rate >= 0 ? rate : Common.ToInt(Ini.Read(this.className + "." + COM_BandrateCom.Name));
             COM_DataCom.SelectedIndex = Common.ToInt(Ini.Read(this.className + "." + COM_DataCom.Name));
             COM_StopCom.SelectedIndex = Common.ToInt(Ini.Read(this.className + "." + COM_StopCom.Name));
             COM_CheckCom.SelectedIndex = Common.ToInt(Ini.Read(this.className + "." + COM_CheckCom.Name));
