@@ -41,21 +41,27 @@ namespace Servo.WPF
 
         /// <summary>
         /// Appends the file's rows to WaveHelper.listX and listY1..4 and sets the chart's Y axis
-        /// titles from its header. Rows that are not five numbers are passed over.
+        /// titles from its header. Rows that are not five numbers are passed over. For a compare
+        /// (the chart holds the four compare series too) the wave is laid on the same Y axes: their
+        /// titles stay, a file of other channels adds no row, and one with no row is refused.
         /// </summary>
         public static void OpenWaveCSV(SciChartSurface sciChart, string path)
         {
             string[] lines = File.ReadAllLines(path, Encoding.UTF8);
-            if (lines.Length == 0)
+            bool compare = sciChart.RenderableSeries.Count > 4;
+            string[] titles = lines.Length == 0 ? new string[0] : lines[0].Split(',');
+            if (compare && lines.Length > 0 && (titles.Length != 5
+                || Enumerable.Range(0, 4).Any(i => titles[i + 1] != (sciChart.YAxes[i].AxisTitle ?? "").Replace(",", " "))))
             {
+                MessageBox.Show(MsgTip.ParaNotSame);
                 return;
             }
-            string[] titles = lines[0].Split(',');
-            for (int i = 0; i < 4 && i + 1 < titles.Length; i++)
+            for (int i = 0; !compare && i < 4 && i + 1 < titles.Length; i++)
             {
                 sciChart.YAxes[i].AxisTitle = titles[i + 1];
             }
             List<double>[] lists = { WaveHelper.listX, WaveHelper.listY1, WaveHelper.listY2, WaveHelper.listY3, WaveHelper.listY4 };
+            int count = WaveHelper.listX.Count;
             double[] row = new double[5];
             for (int l = 1; l < lines.Length; l++)
             {
@@ -69,6 +75,10 @@ namespace Servo.WPF
                 {
                     lists[i].Add(row[i]);
                 }
+            }
+            if (compare && WaveHelper.listX.Count == count)
+            {
+                MessageBox.Show(MsgTip.WaveCannotCompare);
             }
         }
     }
