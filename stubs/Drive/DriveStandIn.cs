@@ -123,6 +123,14 @@ namespace Stubs
             return f[..6];   // 0x06 echoes the request, 0x10 returns address and count
         }
 
+        /// <summary>
+        /// Sets a register as a write from the program does.
+        /// </summary>
+        public void Set(int addr, ushort value)
+        {
+            lock (regs) Write(addr, value);
+        }
+
         void Write(int addr, ushort value)
         {
             regs[addr] = value;
