@@ -83,12 +83,16 @@ namespace Servo.WPF
                 {
                     // Select returns an empty array rather than null, so the null check above
                     // always passes; the "not in database" message is only shown here, after
-                    // rows[0] has thrown.
+                    // rows[0] has thrown, and a field that does not parse is shown as such.
                     if (rows.Length == 0)
                     {
                         MessageBox.Show(MsgTip.DBNoAdd + fun + MsgTip.DBAddData);
                     }
-                    Ini.WriteLog("Get_ParaItem: " + MsgTip.DBNoAdd + fun + MsgTip.DBAddData + "；   ex: " + ex.Message + "\t" + DateTime.Now.ToString());
+                    else
+                    {
+                        MessageBox.Show(fun + ": " + ex.Message);
+                    }
+                    Ini.WriteLog("Get_ParaItem: " + fun + "；   ex: " + ex.Message + "\t" + DateTime.Now.ToString());
                 }
             }
             return para;
@@ -310,6 +314,7 @@ namespace Servo.WPF
             catch (Exception ex)
             {
                 Ini.WriteLog("paraTabAdd：" + ex.Message + "\t" + DateTime.Now.ToString());
+                MessageBox.Show(ex.Message);
             }
         }
         #region 按钮操作
@@ -440,9 +445,7 @@ namespace Servo.WPF
             SaveFileDialog sfd = new SaveFileDialog();
             sfd.Filter = "文本文件|*.txt";
             sfd.InitialDirectory = MainWindow.StartupPath + @"\WaveDatas";
-            // "hh" is the 12-hour hour, so morning and afternoon saves in the same minute get the
-            // same default name.
-            sfd.FileName = DateTime.Now.ToString("yyyyMMddhhmmss") + ".txt";
+            sfd.FileName = DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt";
             if (sfd.ShowDialog() == true)
             {
                 string path = sfd.FileName;

@@ -63,10 +63,10 @@ namespace Servo.WPF
                 try
                 {
                     conn.Open();
-                    // The whole valStr is wrapped in one pair of quotes, so it must carry its own
-                    // quote separators for several columns.
-                    string strUpdate = "update into " + tabName + "(" + itemStr + ") values ('" + valStr + "')";//定义SQL语句
+                    // Sets column itemStr to valStr in every row; the value is bound as a parameter.
+                    string strUpdate = "update " + tabName + " set " + itemStr + " = ?";//定义SQL语句
                     OleDbCommand cmd = new OleDbCommand(strUpdate, conn);
+                    cmd.Parameters.AddWithValue("?", valStr ?? "");
                     cmd.ExecuteNonQuery();
                     conn.Close();
                     return true;
@@ -148,15 +148,14 @@ namespace Servo.WPF
                 try
                 {
                     conn.Open();
-                    // This statement with itemStr is overwritten inside the loop, so itemStr has
-                    // no effect; each element becomes its own row.
-                    string strInsert = "insert into " + tabName + "(" + itemStr + ") ";//定义SQL语句
+                    // Each element becomes its own row, its value bound to the itemStr column.
+                    string strInsert = "insert into " + tabName + "(" + itemStr + ") values (?)";//定义SQL语句
                     // Rows already inserted stay if a later one fails, since no transaction wraps
                     // the loop; an empty array returns true with nothing written.
                     foreach (string l in valStr)
                     {
-                        strInsert = "insert into " + tabName + " values ('" + l + "')";
                         OleDbCommand cmd = new OleDbCommand(strInsert, conn);//执行SQL
+                        cmd.Parameters.AddWithValue("?", l ?? "");
                         cmd.ExecuteNonQuery();//执行SQL语句
                     }
                     conn.Close();
@@ -180,14 +179,15 @@ namespace Servo.WPF
         /// <param name="ControlValue"></param>
         public static void SaveContent(string dbTableName, string ControlName, string ControlValue)
         {
-            // The string already holds the provider prefix, so it goes only to helpers that take a
-            // full connection string; UpdateItem adds DBStr again.
-            string dbFilter = DBStr + MainWindow.StartupPath + "\\Settings\\Settings.mdb";
+            // dbFilter holds the provider prefix for the helpers that take a full connection
+            // string; UpdateItem adds DBStr itself, so it gets the path alone.
+            string dbPath = MainWindow.StartupPath + "\\Settings\\Settings.mdb";
+            string dbFilter = DBStr + dbPath;
             // The existence check always reads WaveSettings, whatever dbTableName is passed.
             DataTable dt = GetDataTable(dbFilter, "Select Content from WaveSettings where ControlName = '" + EscapeSql(ControlName) + "';");
             if (dt.Rows.Count > 0)
             {
-                UpdateItem(dbFilter, dbTableName, "ControlName", ControlName, "Content", ControlValue);
+                UpdateItem(dbPath, dbTableName, "ControlName", ControlName, "Content", ControlValue);
             }
             else
             {

@@ -53,7 +53,7 @@ namespace Servo.WPF.ParameterManage
             MsgTip.RestartEffect = LanguageHelper.GetText("ParameterSeting.RestartEffect");
             MsgTip.StopedSetting = LanguageHelper.GetText("ParameterSeting.StopedSetting");
 
-            Title = LanguageHelper.GetText("ParameterSeting.ParameterSeting");
+            Title = LanguageHelper.GetText("ParameterSeting.ParameterSeting") + ": " + optPara.name;
             
             LanguageHelper.SetLanguage(gridTab.Children, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name);
         }
