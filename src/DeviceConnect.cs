@@ -304,8 +304,8 @@ namespace Servo.WPF
         private void ackState(int state, int regAddr, byte[] data)
         {
             // State 0 means the device answered; any other state is ignored and polling goes on
-            // until the timeout.
-            if (state == 0)
+            // until the timeout. A reply after the window closed (Timer null) is passed over.
+            if (state == 0 && Timer != null)
             {
                 Timer.IsEnabled = false;
                 // If under 5 s have passed, closing is left to winTimer so the window does not
@@ -364,9 +364,15 @@ namespace Servo.WPF
 
         void DeviceConnect_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Timer is nulled here, so nothing may touch Timer after the window closes.
+            // Timer is nulled here, so nothing may touch Timer after the window closes. Closed
+            // without a drive found, the window also drops the link it opened.
             Timer.IsEnabled = false;
             Timer = null;
+            if (!MainWindow.DeviceConnextState)
+            {
+                ModbusCommand.close();
+                Newsletter.close();
+            }
             (Application.Current.MainWindow as MainWindow).Focus();
         }
 

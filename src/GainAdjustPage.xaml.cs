@@ -288,10 +288,11 @@ namespace Servo.WPF
         private void RigidityUpDown_Click(object sender, RoutedEventArgs e)
         {
             Button btn = sender as Button;
-            // An empty box counts as zero so the buttons still work before any read.
+            // An empty box counts as zero so the buttons still work before any read; text that is
+            // not a number is passed over like a value out of range.
             tb_Rigidity.Text = tb_Rigidity.Text == "" ? "0" : tb_Rigidity.Text;
-            int Rigidity = Convert.ToInt16(tb_Rigidity.Text);
-            if (Rigidity < 0 || Rigidity > 31)
+            int Rigidity;
+            if (!int.TryParse(tb_Rigidity.Text, out Rigidity) || Rigidity < 0 || Rigidity > 31)
             { return; }
             if (btn == btn_RigidityUp)
             { 
@@ -440,8 +441,8 @@ namespace Servo.WPF
                 }
             }
             // Success is reported only when the read queue is empty, i.e. after the last block of
-            // a Get.
-            if (getCommand.Count == 0)
+            // a Get; a reply after the window closed finds the queue gone.
+            if (null != getCommand && getCommand.Count == 0)
             {
                 msg = MsgTip.ParaReadSuccess;
             }
@@ -477,10 +478,11 @@ namespace Servo.WPF
             if (ret != 0)
             {
                 msg = MsgTip.FailureGetPara + ret.ToString();
-                sendCommand.Clear();
+                if (null != sendCommand)
+                    sendCommand.Clear();
                 return;
             }
-            if (sendCommand.Count == 0)
+            if (null != sendCommand && sendCommand.Count == 0)
             {
                 msg = MsgTip.SettingSuccess;
             }

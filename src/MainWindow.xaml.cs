@@ -64,10 +64,20 @@ namespace Servo.WPF
             Newsletter.close();
         }
 
+        /// <summary>
+        /// A window that closed itself while loading (a parameter not in the database) cannot be
+        /// shown; it has told the user why.
+        /// </summary>
         private void show(Window win)
         {
-            win.Owner = this;
-            win.Show();
+            try
+            {
+                win.Owner = this;
+                win.Show();
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         private void Connect_Click(object sender, RoutedEventArgs e)

@@ -40,8 +40,9 @@ namespace Servo.WPF
             load(get);
             cmdLoad();
             // Saved indexes are applied last, each firing SelectionChanged and rebuilding the
-            // command list.
-            InitSettings();
+            // command list; not when load closed the window and left the items empty.
+            if (realTimeData[2] != null)
+                InitSettings();
 
             Closing += new System.ComponentModel.CancelEventHandler(RealTimeDataMonitor_Closing);
         }

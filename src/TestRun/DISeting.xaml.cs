@@ -19,6 +19,7 @@ namespace Servo.WPF.TestRun
         DispatcherTimer Timer;
         string msg = "";
         List<sendCmd> command = new List<sendCmd>();
+        ushort time;    // the filter time that paraCheck passed and queued
 
         /// <summary>
         /// The ref parameter is only read here; the object is shared by reference either way.
@@ -102,6 +103,7 @@ namespace Servo.WPF.TestRun
                     addr = (ushort)optDIPin.timePara.addr,
                     value = val
                 });
+                time = val;
 
                 return true;
             }
@@ -154,9 +156,8 @@ namespace Servo.WPF.TestRun
             {
                 optDIPin.fun = funcation.Text;
                 optDIPin.logic = logic.Text;
-                // The text was already checked by paraCheck, so parsing here cannot fail unless
-                // the box was edited after OK was pressed.
-                optDIPin.time = int.Parse(timer.Text);
+                // The time paraCheck passed, not the box, which may have been edited since OK.
+                optDIPin.time = time;
                 MessageBox.Show(MsgTip.SettingSuccess);
             }
         }

@@ -33,7 +33,7 @@ namespace Servo.WPF.WaveForms
 
         /// <summary>
         /// The lists are cleared and nulled so a late tick or callback finds nothing to process.
-        /// tick checks getCommand and sendCommand for null.
+        /// tick checks getCommand, sendCommand and showItem for null.
         /// </summary>
         private void Warning_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
@@ -141,8 +141,9 @@ namespace Servo.WPF.WaveForms
                 return;
             }
 
-            // All queued commands must finish before the fault block is turned into rows.
-            if (buffer != null)
+            // All queued commands must finish before the fault block is turned into rows, and
+            // not after the window closed.
+            if (buffer != null && showItem != null)
             {
                 if (buffer.Length == 36)
                 {
