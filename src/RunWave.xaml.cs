@@ -632,6 +632,8 @@ namespace Servo.WPF
             trSelect.tooltiped = false;
             trSelect.IsTriggeredCondSelect = false;
             startindex = 0;
+            // The trigger search takes the history lists afresh: this start replaces them.
+            TempWave = null;
             trSelect.triggerA.Triggered = false;
             trSelect.triggerB.Triggered = false;
             trSelect.triggerA.triggeredIndex = 0;
@@ -717,7 +719,7 @@ namespace Servo.WPF
                 if (frequent < min || frequent > 255 || result==false)
                 {
                     this.tbFreq.Text = min.ToString();
-                    WaveHelper.TimeTick = min;
+                    WaveHelper.TimeTick = min * 125 / 1000.0;
                     MessageBox.Show(MsgTip.FreqRange + min + " ~ " + 255 + " ;");
                     return;
                 }
@@ -1750,7 +1752,7 @@ namespace Servo.WPF
                     if (trSelect.triggerA.Triggered || trSelect.triggerB.Triggered)
                     {
                         trSelect.IsTriggeredCondSelect = true;
-                        if (trSelect.triggerA.triggeredIndex >= trSelect.triggerB.triggeredIndex)
+                        if (!trSelect.triggerA.Triggered || (trSelect.triggerB.Triggered && trSelect.triggerA.triggeredIndex >= trSelect.triggerB.triggeredIndex))
                         {
                             trSelect.currentTriggeredIndex = trSelect.triggerB.triggeredIndex;
                             Trigger(trSelect.triggerB, trSelect.trCondSelect, Li);
@@ -1799,7 +1801,7 @@ namespace Servo.WPF
                                     // 10 and trLevel 50 flag at 45.
                                     if (headVal > ((1 - trSelect.preTrVal / 100) * trigger.trLevel))
                                     {
-                                        if (trCondSelect != 3 || trCondSelect != 4)
+                                        if (trCondSelect != 3 && trCondSelect != 4)
                                         {
                                             trSelect.tooltiped = true;
                                         }
@@ -1829,7 +1831,7 @@ namespace Servo.WPF
                                     double headVal = (double)val;
                                     if (headVal < ((1 - trSelect.preTrVal / 100) * trigger.trLevel))
                                     {
-                                        if (trCondSelect != 3 || trCondSelect != 4)
+                                        if (trCondSelect != 3 && trCondSelect != 4)
                                         {
                                             trSelect.tooltiped = true;
                                         }
@@ -1957,7 +1959,7 @@ namespace Servo.WPF
                         diff = this.waveList[indexTrObject][i] - edgeVal;
                         if (diff >= ((1 - trSelect.preTrVal / 100) * trigger.trLevel))
                         {
-                            if (trCondSelect != 3 || trCondSelect != 4)
+                            if (trCondSelect != 3 && trCondSelect != 4)
                             {
                                 trSelect.tooltiped = true;
                             }
@@ -2094,7 +2096,7 @@ namespace Servo.WPF
                         diff = edgeVal - this.waveList[indexTrObject][i];
                         if (diff >= ((1 - trSelect.preTrVal / 100) * trigger.trLevel))
                         {
-                            if (trCondSelect != 3 || trCondSelect != 4)
+                            if (trCondSelect != 3 && trCondSelect != 4)
                             {
                                 trSelect.tooltiped = true;
                             }
@@ -2368,15 +2370,15 @@ namespace Servo.WPF
                             mpv.count += 1;
                         }
                     }
-                    // The count guard gives an average of 0 when no point is in range.
+                    // The count guard gives an average and RMS of 0 when no point is in range.
                     mpv.avgY1 = mpv.sumY1 / (mpv.count == 0 ? 1 : mpv.count);
                     mpv.avgY2 = mpv.sumY2 / (mpv.count == 0 ? 1 : mpv.count);
                     mpv.avgY3 = mpv.sumY3 / (mpv.count == 0 ? 1 : mpv.count);
                     mpv.avgY4 = mpv.sumY4 / (mpv.count == 0 ? 1 : mpv.count);
-                    mpv.rmsY1 = Math.Sqrt(mpv.fsumY1 / mpv.count);
-                    mpv.rmsY2 = Math.Sqrt(mpv.fsumY2 / mpv.count);
-                    mpv.rmsY3 = Math.Sqrt(mpv.fsumY3 / mpv.count);
-                    mpv.rmsY4 = Math.Sqrt(mpv.fsumY4 / mpv.count);
+                    mpv.rmsY1 = Math.Sqrt(mpv.fsumY1 / (mpv.count == 0 ? 1 : mpv.count));
+                    mpv.rmsY2 = Math.Sqrt(mpv.fsumY2 / (mpv.count == 0 ? 1 : mpv.count));
+                    mpv.rmsY3 = Math.Sqrt(mpv.fsumY3 / (mpv.count == 0 ? 1 : mpv.count));
+                    mpv.rmsY4 = Math.Sqrt(mpv.fsumY4 / (mpv.count == 0 ? 1 : mpv.count));
                 }
             }
             catch (Exception ex)
@@ -2682,9 +2684,10 @@ namespace Servo.WPF
         private void btnDataUpDownChange_MouseUp(object sender, MouseButtonEventArgs e)
         {
             WaveHelper.LongClickTimer.IsEnabled = false;
-            // The unhook pairs with the hook in MouseDown. WaveHelper.image must still be the
-            // pressed image here.
-            WaveHelper.image.MouseLeave -= btnDataUpDownChange_MouseLeave;
+            // The unhook pairs with the hook in MouseDown; WaveHelper.image is the pressed image,
+            // or null when no arrow was pressed yet.
+            if (WaveHelper.image != null)
+                WaveHelper.image.MouseLeave -= btnDataUpDownChange_MouseLeave;
         }
 
         #endregion btnDataUpDownChange_MouseUp
