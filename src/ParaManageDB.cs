@@ -46,7 +46,7 @@ namespace Servo.WPF
         }
 
         /// <summary>
-        /// item is passed on but ignored by the insert; each array element becomes one row.
+        /// Each array element becomes one row, its value in the column item names.
         /// </summary>
         public static bool add(string tabName, string item, string[] valStr)
         {
