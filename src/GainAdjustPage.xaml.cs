@@ -82,7 +82,7 @@ namespace Servo.WPF
             recList = null;
             getState = null;
             ModbusCommand.close();
-            ModbusCommand.write((ModbusCommand.SetResult)null, 5124, 0);
+            ModbusCommand.write(null, 5124, 0);
         }
         #endregion
 

@@ -363,7 +363,7 @@ namespace Servo.WPF
         public void custom_Click(object sender, RoutedEventArgs e)
         {
             Window CustomSelectWin = new CustomSelect();
-            CustomSelectWin.Owner = win as Window;
+            CustomSelectWin.Owner = win;
             CustomSelectWin.ShowDialog();
         }
         private void OpenDbSelect_Click(object sender, RoutedEventArgs e)
@@ -389,7 +389,7 @@ namespace Servo.WPF
             if (connectCheck())
             {
                 ParaSynch ParaSynch = new ParaSynch(ref paraTree, ParaOpt.READ);
-                ParaSynch.Owner = win as Window;
+                ParaSynch.Owner = win;
                 ParaSynch.Show();
             }
         }
@@ -399,7 +399,7 @@ namespace Servo.WPF
             if (connectCheck())
             {
                 ParaSynch ParaSynch = new ParaSynch(ref paraTree, ParaOpt.WRITE);
-                ParaSynch.Owner = win as Window;
+                ParaSynch.Owner = win;
                 ParaSynch.Show();
             }
         }
@@ -410,7 +410,7 @@ namespace Servo.WPF
             {
                 SelectH0H1();
                 ParaSynch ParaSynch = new ParaSynch(ref paraTree, ParaOpt.READ);
-                ParaSynch.Owner = win as Window;
+                ParaSynch.Owner = win;
                 ParaSynch.Show(); 
             }
         }
@@ -421,7 +421,7 @@ namespace Servo.WPF
             {
                 SelectH0H1();
                 ParaSynch ParaSynch = new ParaSynch(ref paraTree, ParaOpt.WRITE);
-                ParaSynch.Owner = win as Window;
+                ParaSynch.Owner = win;
                 ParaSynch.Show();
             }
         }
@@ -464,14 +464,14 @@ namespace Servo.WPF
         {
             //将当前参数与数据库参数比较
             ParameterCompare paraCmp = new ParameterCompare(paraTree);
-            paraCmp.Owner=win as Window;
+            paraCmp.Owner=win;
             paraCmp.Show();
         }
 
         public void ParaWrite_Click(object sender, RoutedEventArgs e)
         {
             paraWrite = new ParameterWritting();
-            paraWrite.Owner = win as Window;
+            paraWrite.Owner = win;
             paraWrite.Show();
         }
 

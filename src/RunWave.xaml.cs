@@ -2796,7 +2796,7 @@ namespace Servo.WPF
                 for (; currentX <= lastXCurrent;)   // 当前频率 小于或等于 过往X轴频率 进行if判断后相加       
                 {
                     #region 通过比较值，数据小于一千取十的倍数，大于一千取一百的倍数，最大值及数据长度为显示刻度值
-                    if ((currentX % Math.Pow(10.0, (double)(Common.len(currentX) - 2)) == 0.0) && (currentX % FreqXValTick == 0))
+                    if ((currentX % Math.Pow(10.0, Common.len(currentX) - 2) == 0.0) && (currentX % FreqXValTick == 0))
                     {
                         WaveHelper.cmbListX.Add(currentX);
 
@@ -2884,10 +2884,10 @@ namespace Servo.WPF
                     }
                     else
                     {
-                        WaveHelper.series1.FifoCapacity = (int)WaveHelper.maxFifoSize;
-                        WaveHelper.series2.FifoCapacity = (int)WaveHelper.maxFifoSize;
-                        WaveHelper.series3.FifoCapacity = (int)WaveHelper.maxFifoSize;
-                        WaveHelper.series4.FifoCapacity = (int)WaveHelper.maxFifoSize;
+                        WaveHelper.series1.FifoCapacity = WaveHelper.maxFifoSize;
+                        WaveHelper.series2.FifoCapacity = WaveHelper.maxFifoSize;
+                        WaveHelper.series3.FifoCapacity = WaveHelper.maxFifoSize;
+                        WaveHelper.series4.FifoCapacity = WaveHelper.maxFifoSize;
                     }
                     // The history is re-appended so that the resized FIFO shows the current data
                     // again.
