@@ -1617,7 +1617,7 @@ namespace Servo.WPF
                 if (File.Exists(filePath))
                 {
                     // The path is placed into the connection string as-is.
-                    dtSet = DatabaseOpt.GetDataTable("Provider = Microsoft.Jet.OLEDB.4.0;  Data Source =  " + filePath, "select * from Channel");
+                    dtSet = DatabaseOpt.GetDataTable(DatabaseOpt.DBStr + filePath, "select * from Channel");
                     dtSet.DefaultView.Sort = "NUM";
                     // ToTable keeps the sorted order, and later row lookups depend on the rows in
                     // that order.
