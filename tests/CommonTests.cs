@@ -15,7 +15,7 @@ public class CommonTests
         Assert.Equal(0, Common.ToInt("abc"));
         Assert.Equal(0, Common.ToDouble(null));
         Assert.Equal(0, Common.ToDouble("1,2,3x"));
-        Assert.Equal(2.5, Common.ToDouble((System.IComparable)2.5));
+        Assert.Equal(2.5, Common.ToDouble(2.5));
     }
 
     [Fact]
